@@ -13,7 +13,7 @@ namespace Updater {
             try{
             string ending = wc.DownloadString(url);
             ConsoleWrite("Update info found");
-            string[] split = ending.Split(Convert.ToChar("="));
+            string[] split = ending.Split('=');
             string currentversion;
             if (File.Exists("./nrgupdate.ver")) {
                 currentversion = File.ReadAllText("./nrgupdate.ver");
