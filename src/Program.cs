@@ -11,9 +11,9 @@ namespace Updater {
             string url = "http://updates.example/dev/autoupdater/pwhexgen/nrgupdate";
             WebClient wc = new WebClient();
             try{
-            string ending = wc.DownloadString(url);
+            string updateinfo = wc.DownloadString(url);
             ConsoleWrite("Update info found");
-            string[] split = ending.Split('=');
+            string[] split = updateinfo.Split('=');
             string currentversion;
             if (File.Exists("./nrgupdate.ver")) {
                 currentversion = File.ReadAllText("./nrgupdate.ver");
@@ -59,8 +59,8 @@ namespace Updater {
 
                 Thread.Sleep(1);
 
-                using (ZipFile sopen = ZipFile.Read("VUF" + split[0].Substring(3) + ".zip")) {
-                    sopen.ExtractAll("./", ExtractExistingFileAction.OverwriteSilently);
+                using (ZipFile zip = ZipFile.Read("VUF" + split[0].Substring(3) + ".zip")) {
+                    zip.ExtractAll("./", ExtractExistingFileAction.OverwriteSilently);
                 }
                 ConsoleWrite("Files updating");
                 File.Delete("./VUF" + split[0].Substring(3) + ".zip");
